@@ -1,0 +1,1 @@
+<%@ Application Inherits="Mvc_HowTo.MvcApplication" Language="C#" %>
