@@ -148,7 +148,7 @@ namespace Mvc_HowTo.Controllers
          public ActionResult SearchCity(int id)
         {
             Home h = new Home();
-            IEnumerable<Post> t = h.SearchPost(id);
+            IEnumerable<Post> t = h.SearchPostByCity(id);
             ViewBag.City = cxt.Cities.ToList();
             if (t!=null)
             {

@@ -259,7 +259,7 @@ namespace Mvc_HowTo.Controllers
                 return Redirect("~/Admin/Index");
             }
             Home h = new Home();
-            IEnumerable<Post> p = h.SearchPost(id);
+            IEnumerable<Post> p = h.SearchPostByCity(id);
             ViewBag.City = cxt.Cities.ToList();
             ViewBag.id = memID;
             if (p != null)
