@@ -14,8 +14,9 @@ public class AdminTests
         Assert.Equal("/Admin/ViewAllCategories", a.Go("/Admin/AddCategory", "Cat_Name", cat));
         Assert.Equal("/Admin/ViewAllCities", a.Go("/Admin/AddCity", "City_Name", city));
         long catId = site.Sql("SELECT Cat_Id FROM Category WHERE Cat_Name = $0", cat), cityId = site.Sql("SELECT City_Id FROM City WHERE City_Name = $0", city);
-        Assert.Contains($"<option value=\"{catId}\">{cat}</option>", a.Get("/Admin/Index"));
-        Assert.Contains($"<option value=\"{cityId}\">{city}</option>", a.Get("/Admin/Index"));
+        var feed = a.Get("/Admin/Index");
+        Assert.Contains($"<option value=\"{catId}\">{cat}</option>", feed);
+        Assert.Contains($"<option value=\"{cityId}\">{city}</option>", feed);
         var title = site.Unique("placed");
         a.Go("/Admin/AddPost", "Tittle", title, "Description", "d", "Category", $"{catId}", "City", $"{cityId}", "M_ID", $"{a.Id}");
         Assert.Contains(title, a.Get("/Admin/Search/" + catId));
