@@ -73,7 +73,7 @@ namespace Mvc_HowTo.Controllers
                 {
                     var filename = Path.GetFileName(fl.FileName);
                     var ss = filename.ToString();
-                    if (MimeMapping.GetMimeMapping(ss).StartsWith("image/", StringComparison.OrdinalIgnoreCase))
+                    if (Home.IsPicture(ss))
                     {
                         string[] dot = ss.Split('.');
                         rn = rn + dot[dot.Length - 1];

@@ -123,11 +123,17 @@ namespace Mvc_HowTo.Controllers
         [HttpPost]
         public ActionResult UpdateProfile(Member dto)
         {
+            Member m1 = (Member)Session["User"];
+            if (m1 == null)
+            {
+                return Redirect("~/Home/Log");
+            }
+            dto.M_ID = m1.M_ID;
             MemberClass m = new MemberClass();
             m.UpdateProfile(dto);
             return RedirectToAction("myProfile");
         }
-        public JsonResult UpdatePic()
+        public ActionResult UpdatePic()
         {
             if (Request.Files.Count > 0)
             {
@@ -135,8 +141,12 @@ namespace Mvc_HowTo.Controllers
                 var file = Request.Files[0];
                 string fileFullName = file.FileName;
                 Member m = (Member)Session["User"];
+                if (m == null)
+                {
+                    return Redirect("~/Home/Log");
+                }
                 string fileSmallName = "img" + m.M_ID + ".";
-                if (file != null && file.ContentLength > 0)
+                if (file != null && file.ContentLength > 0 && Home.IsPicture(file.FileName))
                 {
                     var fileName = Path.GetFileName(file.FileName);
                     string input = fileName.ToString();

@@ -22,11 +22,14 @@ public class HomeTests
         var b = new Browser();
         var email = site.Unique("new") + "@test.org";
         Assert.Equal("false", b.Get("/Home/CheckEmail?Email=" + email));
-        var r = b.Send("/Home/AddUser", Site.Picture("M_Name", "New", "M_Email", email, "M_Password", "pw"));
+        var r = b.Send("/Home/AddUser", Site.Picture("me.png", "M_Name", "New", "M_Email", email, "M_Password", "pw"));
         Assert.Equal("/Member/Index", r.Headers.Location.OriginalString);
         Assert.Contains("My posts", b.Get("/Member/Index"));
         Assert.Equal("true", b.Get("/Home/CheckEmail?Email=" + email));
         Assert.Equal(Site.Png, site.Image(site.Sql("SELECT M_ID FROM Member WHERE M_Email = $0", email)));
+        var svg = site.Unique("svg") + "@test.org";
+        new Browser().Send("/Home/AddUser", Site.Picture("me.svg", "M_Name", "Svg", "M_Email", svg, "M_Password", "pw"));
+        Assert.False(File.Exists(site.ImageFile(site.Sql("SELECT M_ID FROM Member WHERE M_Email = $0", svg), "svg")));
     }
 
     [Fact]

@@ -68,13 +68,17 @@ public class MemberTests
     [Fact]
     public void ProfileIsUpdatedAndThePictureSaved()
     {
-        var m = site.Member();
+        Browser m = site.Member(), other = site.Member();
         var name = site.Unique("Renamed");
-        m.Go("/Member/UpdateProfile", "M_ID", $"{m.Id}", "M_Name", name, "M_Email", m.Email, "M_Password", "pw");
+        Assert.Equal("/Home/Log", new Browser().Go("/Member/UpdateProfile", "M_ID", $"{other.Id}", "M_Name", name, "M_Email", m.Email, "M_Password", "pw"));
+        m.Go("/Member/UpdateProfile", "M_ID", $"{other.Id}", "M_Name", name, "M_Email", m.Email, "M_Password", "pw");
         Assert.Contains(name, m.Get("/Member/myProfile"));
+        Assert.Contains(other.Name, other.Get("/Member/myProfile"));
         Assert.Equal(1, site.Sql("SELECT Role FROM Member WHERE M_ID = $0", m.Id));
-        Assert.Equal("true", m.Send("/Member/UpdatePic", Site.Picture()).Content.ReadAsStringAsync().Result);
+        Assert.Equal("true", m.Send("/Member/UpdatePic", Site.Picture("me.png")).Content.ReadAsStringAsync().Result);
         Assert.Equal(Site.Png, site.Image(m.Id));
+        m.Send("/Member/UpdatePic", Site.Picture("me.txt"));
+        Assert.False(File.Exists(site.ImageFile(m.Id, "txt")));
     }
 
     [Fact]

@@ -102,15 +102,17 @@ public sealed class Site : IDisposable
         foreach (var t in missing) Assert.DoesNotContain(t, page);
     }
 
-    public static MultipartFormDataContent Picture(params string[] fields)
+    public static MultipartFormDataContent Picture(string file, params string[] fields)
     {
-        var form = new MultipartFormDataContent { { new ByteArrayContent(Png), "Picture", "me.png" } };
+        var form = new MultipartFormDataContent { { new ByteArrayContent(Png), "Picture", file } };
         for (int i = 0; i < fields.Length; i += 2)
             form.Add(new StringContent(fields[i + 1]), fields[i]);
         return form;
     }
 
-    public byte[] Image(long id) => File.ReadAllBytes(Path.Combine(Dir, $"src/Content/Images/img{id}.png"));
+    public string ImageFile(long id, string ext) => Path.Combine(Dir, $"src/Content/Images/img{id}.{ext}");
+
+    public byte[] Image(long id) => File.ReadAllBytes(ImageFile(id, "png"));
 
     // The <li> of a list that holds this text.
     public static string Item(string page, string text)

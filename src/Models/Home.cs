@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Web;
 
 namespace Mvc_HowTo.Models
 {
@@ -42,6 +44,12 @@ namespace Mvc_HowTo.Models
         public List<Post> getMyPosts(int memId)
         {
             return cxt.Posts.Where(x => x.Mem_ID == memId).ToList();
+        }
+        // A picture the site may save and serve: an image type, but not SVG, which can carry script.
+        public static bool IsPicture(string fileName)
+        {
+            string type = MimeMapping.GetMimeMapping(fileName);
+            return type.StartsWith("image/", StringComparison.OrdinalIgnoreCase) && type != "image/svg+xml";
         }
     }
 }
