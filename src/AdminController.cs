@@ -191,8 +191,14 @@ namespace Mvc_HowTo.Controllers
             return Redirect("/Admin/AdminPostDetail?id=" + dto.Post_ID);
         }
 
-        public JsonResult Like(string memID, string postID)
+        public ActionResult Like(string memID, string postID)
         {
+            Member m = (Member)Session["User"];
+            if (m == null)
+                return Redirect("~/Home/Log");
+
+            if (m.Role.Equals(1))
+                return Redirect("~/Member/Index");
             int id = int.Parse(postID);
             Post p = cxt.Posts.First(x => x.Post_ID == id);
             p.Likes = p.Likes + 1;
@@ -200,8 +206,14 @@ namespace Mvc_HowTo.Controllers
 
             return Json(id);
         }
-        public JsonResult DisLike(string memID, string postID)
+        public ActionResult DisLike(string memID, string postID)
         {
+            Member m = (Member)Session["User"];
+            if (m == null)
+                return Redirect("~/Home/Log");
+
+            if (m.Role.Equals(1))
+                return Redirect("~/Member/Index");
             int id = int.Parse(postID);
             Post p = cxt.Posts.First(x => x.Post_ID == id);
             p.DisLikes = p.DisLikes + 1;
@@ -316,6 +328,9 @@ namespace Mvc_HowTo.Controllers
             if (m == null)
                 return Redirect("~/Home/Log");
 
+            if (m.Role.Equals(1))
+                return Redirect("~/Member/Index");
+
             String title = Request["Tittle"];
             String desc = Request["Description"];
 
@@ -326,7 +341,7 @@ namespace Mvc_HowTo.Controllers
             post.Post_Description = desc;
             post.Cat_ID = int.Parse(Request["Category"]);
             post.City_ID = int.Parse(Request["City"]);
-            post.Mem_ID = int.Parse(Request["M_ID"]);
+            post.Mem_ID = m.M_ID;
 
             MemberClass repo = new MemberClass();
             repo.UploadPost(post);

@@ -241,16 +241,34 @@ namespace Mvc_HowTo.Controllers
             }
             return Redirect("/Member/myPosts");
         }
-        public JsonResult Like(string memID, string postID)
+        public ActionResult Like(string memID, string postID)
         {
+            Member m1 = (Member)Session["User"];
+            if (m1 == null)
+            {
+                return Redirect("~/Home/Log");
+            }
+            if (m1.Role == 2)
+            {
+                return Redirect("~/Admin/Index");
+            }
             int P_ID = int.Parse(postID);
             Post p = cxt.Posts.First(x => x.Post_ID == P_ID);
             p.Likes = p.Likes + 1;
             cxt.SubmitChanges();
             return Json(P_ID);
         }
-        public JsonResult DisLike(string memID, string postID)
+        public ActionResult DisLike(string memID, string postID)
         {
+            Member m1 = (Member)Session["User"];
+            if (m1 == null)
+            {
+                return Redirect("~/Home/Log");
+            }
+            if (m1.Role == 2)
+            {
+                return Redirect("~/Admin/Index");
+            }
             int P_ID = int.Parse(postID);
             Post p = cxt.Posts.First(x => x.Post_ID == P_ID);
             p.DisLikes = p.DisLikes + 1;

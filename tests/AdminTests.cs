@@ -18,7 +18,7 @@ public class AdminTests
         Assert.Contains($"<option value=\"{catId}\">{cat}</option>", feed);
         Assert.Contains($"<option value=\"{cityId}\">{city}</option>", feed);
         var title = site.Unique("placed");
-        a.Go("/Admin/AddPost", "Tittle", title, "Description", "d", "Category", $"{catId}", "City", $"{cityId}", "M_ID", $"{a.Id}");
+        a.Go("/Admin/AddPost", "Tittle", title, "Description", "d", "Category", $"{catId}", "City", $"{cityId}");
         Assert.Contains(title, a.Get("/Admin/Search/" + catId));
         a.Go("/Admin/DeleteCategory/" + catId);
         a.Go("/Admin/DeleteCity/" + cityId);
@@ -64,10 +64,10 @@ public class AdminTests
     [Fact]
     public void AdminPostsCommentsLikesAndDislikes()
     {
-        var (cat, city, _) = site.World();
+        var (cat, city, mem) = site.World();
         var a = site.Admin();
         var title = site.Unique("news");
-        Assert.Equal("/Admin/Index", a.Go("/Admin/AddPost", "Tittle", title, "Description", "d", "Category", $"{cat}", "City", $"{city}", "M_ID", $"{a.Id}"));
+        Assert.Equal("/Admin/Index", a.Go("/Admin/AddPost", "Tittle", title, "Description", "d", "Category", $"{cat}", "City", $"{city}", "M_ID", $"{mem}"));
         var id = $"{site.PostId(title)}";
         Assert.Equal("/Admin/AdminPostDetail?id=" + id, a.Go("/Admin/addComment", "Post_ID", id, "Com_Text", "Pinned"));
         a.Get("/Admin/Like", "memID", $"{a.Id}", "postID", id);
@@ -96,6 +96,9 @@ public class AdminTests
     public void AdminPagesAreGuarded()
     {
         Assert.Equal("/Home/Log", new Browser().Go("/Admin/ViewUsers"));
-        Assert.Equal("/Member/Index", site.Member().Go("/Admin/ViewAllCities"));
+        var m = site.Member();
+        Assert.Equal("/Member/Index", m.Go("/Admin/ViewAllCities"));
+        Assert.Equal("/Member/Index", m.Go("/Admin/AddPost"));
+        Assert.Equal("/Member/Index", m.Go("/Admin/Like", "memID", $"{m.Id}", "postID", "1"));
     }
 }

@@ -35,6 +35,7 @@ public class MemberTests
         m.Get("/Member/DisLike", "memID", $"{m.Id}", "postID", $"{site.PostId(p)}");
         m.Get("/Member/DisLike", "memID", $"{m.Id}", "postID", $"{site.PostId(p)}");
         m.Get("/Member/Like", "memID", $"{m.Id}", "postID", $"{site.PostId(q)}");
+        Assert.Equal("/Home/Log", new Browser().Go("/Member/Like", "memID", $"{m.Id}", "postID", $"{site.PostId(q)}"));
         var feed = m.Get("/Member/Index");
         Assert.Contains("1 likes, 2 dislikes", Site.Item(feed, p));
         Assert.Contains("1 likes, 0 dislikes", Site.Item(feed, q));
