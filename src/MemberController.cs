@@ -15,7 +15,6 @@ namespace Mvc_HowTo.Controllers
     {
         // GET: Member
         DataClassesDataContext cxt =  new DataClassesDataContext();
-        static int memID;
         public ActionResult Index()
         {
             Member m1 = (Member)Session["User"];
@@ -59,7 +58,7 @@ namespace Mvc_HowTo.Controllers
             p.Mem_ID = m1.M_ID;
             MemberClass m = new MemberClass();
             m.UploadPost(p);
-            ViewBag.id = memID;
+            ViewBag.id = m1.M_ID;
             
             return Redirect("/Member/Index?id=" + p.Mem_ID);
         }
@@ -176,7 +175,7 @@ namespace Mvc_HowTo.Controllers
             IEnumerable<Post> p = h.getMyPosts(m1.M_ID);
             ViewBag.category = cxt.Categories.ToList();
             ViewBag.City = cxt.Cities.ToList();
-            ViewBag.id = memID;
+            ViewBag.id = m1.M_ID;
             return View(p);
         }
         [HttpPost]
@@ -210,7 +209,7 @@ namespace Mvc_HowTo.Controllers
             }
             Home h = new Home();
             IEnumerable<Post> p = h.SearchPost(id);
-            ViewBag.id = memID;
+            ViewBag.id = m1.M_ID;
             if (p != null)
             {
                 ViewBag.post = p;
@@ -289,7 +288,7 @@ namespace Mvc_HowTo.Controllers
             Home h = new Home();
             IEnumerable<Post> p = h.SearchPostByCity(id);
             ViewBag.City = cxt.Cities.ToList();
-            ViewBag.id = memID;
+            ViewBag.id = m1.M_ID;
             if (p != null)
             {
                 ViewBag.post = p;
