@@ -164,8 +164,8 @@ namespace Mvc_HowTo.Controllers
             Home repo = new Home();
             
             Post Post = repo.postDetail(id);
-            Member p = cxt.Members.First(x => x.M_ID == Post.Mem_ID);
-            ViewBag.member = p.M_Name;
+            Member member = cxt.Members.First(x => x.M_ID == Post.Mem_ID);
+            ViewBag.member = member.M_Name;
             ViewBag.id = m.M_ID;
             List<CommentClass> com = repo.getComments(id);
             ViewBag.comment = com;
@@ -395,10 +395,10 @@ namespace Mvc_HowTo.Controllers
         public ActionResult SearchPost()
         {
 
-            int id = int.Parse(Request["Category"]);
-            int ct = int.Parse(Request["City"]);
+            int category = int.Parse(Request["Category"]);
+            int city = int.Parse(Request["City"]);
             Home repo = new Home();
-            List<Post> result = repo.Search(id, ct);
+            List<Post> result = repo.Search(category, city);
             if (result != null)
             {
                 ViewBag.post = result;
@@ -429,10 +429,10 @@ namespace Mvc_HowTo.Controllers
             ViewBag.City = cxt.Cities.ToList();
             ViewBag.Posts = post;
 
-            Member p = cxt.Members.First(x => x.M_ID.Equals(m.M_ID));
+            Member member = cxt.Members.First(x => x.M_ID.Equals(m.M_ID));
 
 
-            return View(p);
+            return View(member);
         }
 
         [HttpPost]

@@ -43,10 +43,10 @@ namespace Mvc_HowTo.Controllers
         }
         public ActionResult PostDetail(int id)
         {
-           Home m  = new Home();
-           Post p =  m.postDetail(id);
+           Home h  = new Home();
+           Post p =  h.postDetail(id);
            Member u  =cxt.Members.First(x =>x.M_ID == p.Mem_ID);
-            List<CommentClass> c = m.getComments(id);
+            List<CommentClass> c = h.getComments(id);
             ViewBag.member = u.M_Name;
             ViewBag.category = cxt.Categories.ToList();
             ViewBag.City = cxt.Cities.ToList();
@@ -58,9 +58,9 @@ namespace Mvc_HowTo.Controllers
         {
             dto.Role = 1; 
             dto.Rank = 1;
-            Home m = new Home();
-            m.Add(dto);
-            Member t = m.Login(dto.M_Email,dto.M_Password);
+            Home h = new Home();
+            h.Add(dto);
+            Member t = h.Login(dto.M_Email,dto.M_Password);
             Session["User"] = t;
             if (Request.Files.Count > 0)
             {
@@ -116,10 +116,10 @@ namespace Mvc_HowTo.Controllers
         [HttpGet]
         public JsonResult Search()
         {
-            int VariableOne = int.Parse(Request["Category"]);
-            int VariableTwo = int.Parse(Request["City"]);
+            int category = int.Parse(Request["Category"]);
+            int city = int.Parse(Request["City"]);
             Home h = new Home();
-            List<Post> t = h.Search(VariableOne, VariableTwo);
+            List<Post> t = h.Search(category, city);
             if(t!=null)
             {
                  ViewBag.post = t;

@@ -339,10 +339,10 @@ namespace Mvc_HowTo.Controllers
         }
         public ActionResult SearchPost()
         {
-            int c = int.Parse(Request["Category"]);
-            int Ci = int.Parse(Request["City"]);
+            int category = int.Parse(Request["Category"]);
+            int city = int.Parse(Request["City"]);
             Home h = new Home();
-            List<Post> p = h.Search(c, Ci);
+            List<Post> p = h.Search(category, city);
             if (p != null)
             {
                 ViewBag.post = p;
