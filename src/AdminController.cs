@@ -23,7 +23,6 @@ namespace Mvc_HowTo.Controllers
 
 
 
-            AdminRepository repo = new AdminRepository();
             List<Member> lst = repo.ViewUsers();
             ViewBag.lst = lst;
             ViewBag.category = cxt.Categories.ToList();
@@ -45,7 +44,7 @@ namespace Mvc_HowTo.Controllers
             ViewBag.category = cxt.Categories.ToList();
             ViewBag.City = cxt.Cities.ToList();
 
-            var posts = cxt.Posts.Select(x => x).OrderByDescending(x => x.Likes - x.DisLikes);
+            var posts = cxt.Posts.OrderByDescending(x => x.Likes - x.DisLikes);
 
             return View(posts);
         }
@@ -59,7 +58,6 @@ namespace Mvc_HowTo.Controllers
             if (m.Role.Equals(1))
                 return Redirect("~/Member/Index");
 
-            AdminRepository repo = new AdminRepository();
             repo.RemoveUser(id);
 
             return RedirectToAction("ViewUsers");
@@ -230,7 +228,6 @@ namespace Mvc_HowTo.Controllers
 
             if (m.Role.Equals(1))
                 return Redirect("~/Member/Index");
-            AdminRepository repo = new AdminRepository();
             repo.ChangeRole(id);
             return Redirect("ViewUsers");
         }

@@ -17,7 +17,7 @@ namespace Mvc_HowTo.Controllers
             ViewBag.memList = cxt.Members.ToList();
             ViewBag.category = cxt.Categories.ToList();
             ViewBag.City = cxt.Cities.ToList();
-            var t = cxt.Posts.Select(x => x).OrderByDescending(x => x.Likes - x.DisLikes);  
+            var t = cxt.Posts.OrderByDescending(x => x.Likes - x.DisLikes);  
             return View(t);
         }
         public ActionResult SignUp()
@@ -33,7 +33,6 @@ namespace Mvc_HowTo.Controllers
             try
             {
                 var t = cxt.Members.First(x => x.M_Email.Equals(Email));
-                var c = t.M_Email;
                 return Json(true, JsonRequestBehavior.AllowGet);
             }
             catch
@@ -66,16 +65,13 @@ namespace Mvc_HowTo.Controllers
             {
                 string fp = "~/Content/Images/";
                 var fl = Request.Files[0];
-                var st2 = fl.FileName;
-                Member mm = (Member)Session["User"];
-               string rn = "img" + mm.M_ID+".";
+               string rn = "img" + t.M_ID+".";
               if (fl != null && fl.ContentLength > 0)
                 {
                     var filename = Path.GetFileName(fl.FileName);
-                    var ss = filename.ToString();
-                    if (Home.IsPicture(ss))
+                    if (Home.IsPicture(filename))
                     {
-                        string[] dot = ss.Split('.');
+                        string[] dot = filename.Split('.');
                         rn = rn + dot[dot.Length - 1];
                         var path = Path.Combine(Server.MapPath(fp), rn);
                         fl.SaveAs(path);

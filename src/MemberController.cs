@@ -138,7 +138,6 @@ namespace Mvc_HowTo.Controllers
             {
                 string path = "~/Content/Images/";
                 var file = Request.Files[0];
-                string fileFullName = file.FileName;
                 Member m = (Member)Session["User"];
                 if (m == null)
                 {
@@ -148,8 +147,7 @@ namespace Mvc_HowTo.Controllers
                 if (file != null && file.ContentLength > 0 && Home.IsPicture(file.FileName))
                 {
                     var fileName = Path.GetFileName(file.FileName);
-                    string input = fileName.ToString();
-                    string[] s = input.Split('.');
+                    string[] s = fileName.Split('.');
                     fileSmallName = fileSmallName + s[s.Length - 1];
                  string   FilePath = Path.Combine(Server.MapPath(path), fileSmallName);
                     file.SaveAs(FilePath);
